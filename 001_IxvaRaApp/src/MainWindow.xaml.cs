@@ -38,10 +38,22 @@ public partial class MainWindow : Window
     /// </summary>
     private async void OnLoaded(object sender, RoutedEventArgs e)
     {
+        await VerifyAsync(loadCatalog: true);
+    }
+
+    /// <summary>
+    /// Shared by OnLoaded and "Verificar novamente": validates the machine and detects every
+    /// product, and shows any failure.
+    /// </summary>
+    private async Task VerifyAsync(bool loadCatalog)
+    {
         try
         {
-            var catalogPath = ResolveCatalogPath(AppContext.BaseDirectory);
-            await viewModel.LoadAsync(new SoftwareCatalogProvider(catalogPath), logService);
+            if (loadCatalog)
+            {
+                var catalogPath = ResolveCatalogPath(AppContext.BaseDirectory);
+                await viewModel.LoadAsync(new SoftwareCatalogProvider(catalogPath), logService);
+            }
 
             // Detection only starts after the catalog loads, so a missing catalog leaves
             // environmentStatus null and install stays blocked.
@@ -164,9 +176,10 @@ public partial class MainWindow : Window
         return transparentSource;
     }
 
-    private void VerifyAgainClick(object sender, RoutedEventArgs e)
+    private async void VerifyAgainClick(object sender, RoutedEventArgs e)
     {
         viewModel.RequestVerification();
+        await VerifyAsync(loadCatalog: false);
     }
 
     private async void InstallProductClick(object sender, RoutedEventArgs e)
@@ -197,5 +210,20 @@ public partial class MainWindow : Window
         var installation = new ProductionInstallationService(winget, detection, logService);
 
         await viewModel.InstallAsync(product, installation, detection, logService);
+
+        // The report carries each product's current state and installed version.
+        var sessionProducts = viewModel.Products.Select(item => new SoftwareProduct
+        {
+            Id = item.Product.Id,
+            Name = item.Name,
+            PackageId = item.Product.PackageId,
+            Provider = item.Product.Provider,
+            Publisher = item.Publisher,
+            Description = item.Description,
+            IconKey = item.IconKey,
+            Version = item.InstalledVersion,
+            State = item.State
+        }).ToArray();
+        await sessionReportService.WriteAsync(sessionProducts, environmentStatus);
     }
 }

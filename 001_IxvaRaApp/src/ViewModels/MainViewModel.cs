@@ -130,7 +130,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
 
     public void RequestVerification()
     {
-        GeneralMessage = "Verificação solicitada. Os detectores serão adicionados em uma etapa futura.";
+        GeneralMessage = "Verificação solicitada. O ambiente e os aplicativos estão sendo verificados novamente.";
         OnPropertyChanged(nameof(GeneralMessage));
     }
 

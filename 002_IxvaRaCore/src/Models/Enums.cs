@@ -5,7 +5,7 @@ namespace IxvaRa.Core.Models;
 /// </summary>
 public enum InstallationState
 {
-    Checking,
+    Detecting,
     NotInstalled,
     UpToDate,
     UpdateAvailable,
@@ -13,8 +13,8 @@ public enum InstallationState
     Updating,
     Validating,
     Completed,
-    RebootRequired,
-    Cancelled,
+    RestartRequired,
+    Canceled,
     Error
 }
 
