@@ -147,9 +147,11 @@ public partial class MainWindow : Window
 
         // Four bytes per pixel; a 200x100 image gives 80,000 bytes with a stride of 800. The bytes
         // are read as blue, green, red, alpha, which matches the Bgra32 format passed to Create
-        // below.
+        // below; a PNG that decodes in another format (24-bit, paletted, no alpha) is converted to
+        // it first.
+        var converted = new FormatConvertedBitmap(source, PixelFormats.Bgra32, null, 0);
         var pixels = new byte[source.PixelWidth * source.PixelHeight * 4];
-        source.CopyPixels(pixels, source.PixelWidth * 4, 0);
+        converted.CopyPixels(pixels, source.PixelWidth * 4, 0);
 
         for (var index = 0; index < pixels.Length; index += 4)
         {
